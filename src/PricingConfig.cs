@@ -29,7 +29,7 @@ public static class PricingConfig
     {
         using (var client = new HttpClient())
         {
-            client.BaseAddress = new Uri("http://203.0.113.10:5121/api5/api/");
+            client.BaseAddress = new Uri(ApiConfig.Url + "/api5/api/");
             client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
             var content = new StringContent(JsonSerializer.Serialize(new { ciudad = city }), Encoding.UTF8, "application/json");
 

@@ -22,7 +22,7 @@ public partial class MainPage : ContentPage
     private Grid loadingOverlay;
     public static readonly HttpClient httpClient = new HttpClient
     {
-        BaseAddress = new Uri("http://203.0.113.10:5121/api5/api/YOUR_API_KEY/")
+        BaseAddress = new Uri(ApiConfig.Url + "/api5/api/YOUR_API_KEY/")
     };
 
     public MainPage()

@@ -303,7 +303,7 @@ namespace MauiApp1
             try
             {
                 // Usar directamente la URL absoluta
-                string requestUri = $"http://203.0.113.16:5121/api5/api/YOUR_API_KEY/Ciudades";
+                string requestUri = $"{ApiConfig.Url}/api5/api/YOUR_API_KEY/Ciudades";
 
                 var response = await _httpClient.GetAsync(requestUri);
                 if (response.IsSuccessStatusCode)

@@ -12,6 +12,7 @@ namespace MauiApp1.Models
             if (existingProduct != null)
             {
                 existingProduct.Quantity = product.Quantity;
+                existingProduct.QuantityE = product.QuantityE;
             }
             else
             {

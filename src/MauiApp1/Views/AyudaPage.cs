@@ -85,7 +85,7 @@ public class AyudaPage : ContentPage
             {
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                client.BaseAddress = new Uri($"http://203.0.113.10:5121/api5/api/"); // Base URL para tu API
+                client.BaseAddress = new Uri($"{ApiConfig.Url}/api5/api/"); // Base URL para tu API
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 // Ruta correcta según lo que especificaste
@@ -134,7 +134,7 @@ public class AyudaPage : ContentPage
             {
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                client.BaseAddress = new Uri($"http://203.0.113.10:5121/api5/api/"); // Base URL para tu API
+                client.BaseAddress = new Uri($"{ApiConfig.Url}/api5/api/"); // Base URL para tu API
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 string endpoint = $"C0017XG3L9B2KQWJZ4VP/ciudad/horarios?ciudad={Uri.EscapeDataString(ciudadGuardada)}";

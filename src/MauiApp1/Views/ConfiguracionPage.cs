@@ -34,7 +34,7 @@ namespace MauiApp1.Views
             _userCorreo = correo;
             _httpClient = new HttpClient
             {
-                BaseAddress = new Uri("http://203.0.113.16:5121/api5/api/C0017XG3L9B2KQWJZ4VP")
+                BaseAddress = new Uri(ApiConfig.Url + "/api5/api/C0017XG3L9B2KQWJZ4VP")
             };
             string accessToken = Preferences.Get("AuthToken", string.Empty);
             if (!string.IsNullOrEmpty(accessToken))
@@ -324,7 +324,7 @@ namespace MauiApp1.Views
                     // Configurar los encabezados
                     client.DefaultRequestHeaders.Accept.Clear(); // Limpiar encabezados previos
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    client.BaseAddress = new Uri("http://203.0.113.16:5121/api5/api/");
+                    client.BaseAddress = new Uri(ApiConfig.Url + "/api5/api/");
                     // Agregar el token JWT como encabezado de autorización
                     client.DefaultRequestHeaders.Authorization =
                             new AuthenticationHeaderValue("Bearer", accessToken);
@@ -436,7 +436,7 @@ namespace MauiApp1.Views
                     return;
                 }
 
-                var fromAliexpress = "http://203.0.113.16:5121/api5/api/C0017XG3L9B2KQWJZ4VP/Ladas"; // URL de la API
+                var fromAliexpress = ApiConfig.Url + "/api5/api/C0017XG3L9B2KQWJZ4VP/Ladas"; // URL de la API
 
                 try
                 {

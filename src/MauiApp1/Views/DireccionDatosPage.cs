@@ -65,7 +65,7 @@ namespace MauiApp1.Views
             _userCorreo = correo;
             _userEmail = correo;
             _fromAddButton = fromAddButton;
-            _httpClient = new HttpClient { BaseAddress = new Uri("http://203.0.113.10:5121/api5/api/C0017XG3L9B2KQWJZ4VP") };
+            _httpClient = new HttpClient { BaseAddress = new Uri(ApiConfig.Url + "/api5/api/C0017XG3L9B2KQWJZ4VP") };
 
             // Obtener el token desde Preferences para autorizar las solicitudes
             var authToken = Preferences.Get("AuthToken", string.Empty);
@@ -403,7 +403,7 @@ Children = { counter }
                 {
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
-                    client.BaseAddress = new Uri("http://203.0.113.10:5121/api5/api/");
+                    client.BaseAddress = new Uri(ApiConfig.Url + "/api5/api/");
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", authToken);
 
                     HttpResponseMessage response = await client.GetAsync($"C0017XG3L9B2KQWJZ4VP/ciudad/{email}");
@@ -499,7 +499,7 @@ Children = { counter }
                 // *******************************
                 try
                 {
-                    var url = new Uri("http://203.0.113.10:5121/api5/api/C0017XG3L9B2KQWJZ4VP/Ladas");
+                    var url = new Uri(ApiConfig.Url + "/api5/api/C0017XG3L9B2KQWJZ4VP/Ladas");
                     using (var client = new HttpClient { BaseAddress = url })
                     {
                         var token = Preferences.Get("AuthToken", string.Empty);

@@ -18,7 +18,7 @@ namespace MauiApp1.Views
             _direccionExistente = direccionExistente;
             _httpClient = new HttpClient
             {
-                BaseAddress = new Uri("http://203.0.113.16:5121/api5/api/YOUR_API_KEY")
+                BaseAddress = new Uri(ApiConfig.Url + "/api5/api/YOUR_API_KEY")
             };
             var token = Preferences.Get("AuthToken", string.Empty);
             if (!string.IsNullOrEmpty(token))
@@ -349,7 +349,7 @@ namespace MauiApp1.Views
                 {
                     using (var client = new HttpClient
                     {
-                        BaseAddress = new Uri("http://203.0.113.16:5121/api5/api/YOUR_API_KEY/Ladas")
+                        BaseAddress = new Uri(ApiConfig.Url + "/api5/api/YOUR_API_KEY/Ladas")
                     })
                     {
                         var token = Preferences.Get("AuthToken", string.Empty);

@@ -94,7 +94,7 @@ namespace MauiApp1.Views
         {
             try
             {
-                var response = await _httpClient.GetAsync($"http://203.0.113.10:5121/api5/api/API_KEY_PLACEHOLDER/Direcciones/{_userEmail}");
+                var response = await _httpClient.GetAsync($"{ApiConfig.Url}/api5/api/API_KEY_PLACEHOLDER/Direcciones/{_userEmail}");
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -238,7 +238,7 @@ namespace MauiApp1.Views
             };
 
             var content = new StringContent(JsonSerializer.Serialize(request), Encoding.UTF8, "application/json");
-            var response = await _httpClient.PutAsync("http://203.0.113.10:5121/api5/api/API_KEY_PLACEHOLDER/Direcciones/Predeterminada", content);
+            var response = await _httpClient.PutAsync(ApiConfig.Url + "/api5/api/API_KEY_PLACEHOLDER/Direcciones/Predeterminada", content);
 
             if (!response.IsSuccessStatusCode)
             {

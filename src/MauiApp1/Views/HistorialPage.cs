@@ -132,7 +132,7 @@ public class HistorialPage : ContentPage
 
             using (var client = new HttpClient())
             {
-                client.BaseAddress = new Uri("http://203.0.113.10:5121/api5/api/");
+                client.BaseAddress = new Uri(ApiConfig.Url + "/api5/api/");
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                 var pedidos = await client.GetFromJsonAsync<List<Orden>>($"O001X8Z7V3N6QWL5R2JK");
@@ -260,7 +260,7 @@ public class HistorialPage : ContentPage
                     // Configurar y hacer la solicitud PUT
                     using (var client = new HttpClient())
                     {
-                        client.BaseAddress = new Uri("http://203.0.113.10:5121/api5/api/");
+                        client.BaseAddress = new Uri(ApiConfig.Url + "/api5/api/");
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                         // Crear la solicitud PUT con id y ciudad

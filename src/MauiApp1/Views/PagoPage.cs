@@ -431,7 +431,7 @@ namespace MauiApp1.Views
 
                 using (HttpClient client = new HttpClient())
                 {
-                    client.BaseAddress = new Uri("http://203.0.113.10:5121/api5/api/");
+                    client.BaseAddress = new Uri(ApiConfig.Url + "/api5/api/");
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                     HttpResponseMessage response = await client.GetAsync("C0017XG3L9B2KQWJZ4VP/Direcciones/" + _clienteCorreo);
@@ -541,7 +541,7 @@ namespace MauiApp1.Views
 
                     using (HttpClient client = new HttpClient())
                     {
-                        client.BaseAddress = new Uri("http://203.0.113.10:5121/api5/api/");
+                        client.BaseAddress = new Uri(ApiConfig.Url + "/api5/api/");
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
                         var responseCiudades = await client.GetAsync("O001X8Z7V3N6QWL5R2JK/Ciudades");
@@ -594,7 +594,7 @@ namespace MauiApp1.Views
                 {
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
 
-                    var url = $"http://203.0.113.10:5121/api5/api/O001X8Z7V3N6QWL5R2JK/Zonahorarias/{ciudad}";
+                    var url = $"{ApiConfig.Url}/api5/api/O001X8Z7V3N6QWL5R2JK/Zonahorarias/{ciudad}";
                     var response = await client.GetAsync(url);
 
                     if (response.IsSuccessStatusCode)
@@ -642,7 +642,7 @@ namespace MauiApp1.Views
                 NumeroInterior = selectedDireccion?.NumeroInterior,
                 Ciudad = selectedDireccion?.Ciudad,
                 Total = CartItems.Sum(item => (decimal)item.Price),
-                FechaEntrega = _datePicker.Date,
+                FechaEntrega = _datePicker.Date.Value,
                 Estatus = "Pendiente",
                 TipoDescarga = plataforma
             };
