@@ -24,12 +24,14 @@ public class DatabaseHelper
     {
         lock (Locker)
         {
-            if (GetClientData() == null)
+            var stored = GetClientData();
+            if (stored == null)
             {
                 return _database.Insert(data);
             }
             else
             {
+                data.Id = stored.Id;
                 return _database.Update(data);
             }
         }

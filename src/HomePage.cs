@@ -130,6 +130,7 @@ public class HomePage : FlyoutPage
             historialButton,
             perfilButton,
             direccionButton,
+            paymentMethodsButton,
             ayudaButton,
             avisoButton,
             cerrarSesionButton,
@@ -350,14 +351,11 @@ public class HomePage : FlyoutPage
 
     private async void OnLogoutClicked()
     {
-        // Eliminar credenciales almacenadas en Preferences
-        Preferences.Remove("UserEmail");
-
         // Navegar de regreso a la página de inicio de sesión
         await Navigation.PopToRootAsync();
 
-        // Establecer la página raíz como la página de inicio de sesión
-        Application.Current.MainPage = new NavigationPage(new MauiApp1.MainPage());
+        // Eliminar credenciales almacenadas y mostrar la página de inicio de sesión
+        ((MauiApp1.App)Application.Current).Logout();
     }
 
     private async void OnLoginClicked()

@@ -394,9 +394,8 @@ namespace MauiApp1.Views
             // Abre el navegador con el enlace
             await Microsoft.Maui.ApplicationModel.Launcher.OpenAsync(unsubscribeUrl);
             // Elimina la sesión del usuario y redirige a la página principal
-            Preferences.Remove("UserEmail");
             await Navigation.PopToRootAsync();
-            Application.Current.MainPage = new NavigationPage(new MainPage());
+            ((App)Application.Current).Logout();
         }
 
         bool isButtonEnabled = true;
