@@ -1,4 +1,6 @@
 using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using Api;
 using MauiApp1.Models;
@@ -13,8 +15,8 @@ namespace Tests;
 // folder; the phone starts on the first command, so a test can leave things on the phone before it.
 public abstract class PhoneTest : IDisposable
 {
-    static readonly string Url = $"http://127.0.0.1:{FreePort()}";
-    readonly WebApplication _api;
+    protected static readonly string Url = $"http://127.0.0.1:{FreePort()}";
+    WebApplication _api;
     Phone.Phone _phone;
 
     protected readonly string DataDirectory = Directory.CreateTempSubdirectory("phone").FullName;
@@ -23,9 +25,33 @@ public abstract class PhoneTest : IDisposable
     {
         Environment.SetEnvironmentVariable("API_URL", Url);
         Environment.SetEnvironmentVariable("PHONE_LOCATION", null);
+        Cart.ClearCart();
+        StartApi();
+    }
+
+    protected void StartApi(string dataFile = null)
+    {
+        _api?.StopAsync().Wait();
+        Environment.SetEnvironmentVariable("API_DATA", dataFile);
         _api = ApiServer.Create(["--urls", Url]);
         _api.Start();
-        Cart.ClearCart();
+    }
+
+    // A new start of the app on the same phone.
+    protected void Restart()
+    {
+        _phone.Do("quit");
+        _phone = null;
+    }
+
+    // The API's replacement as the app calls it, with the token of that customer.
+    protected static HttpClient Api(string correo = "cliente@example.com", string contraseña = "secreto1")
+    {
+        var client = new HttpClient { BaseAddress = new Uri(Url + "/api5/api/") };
+        var login = client.PostAsJsonAsync("C0017XG3L9B2KQWJZ4VP/Login", new { correo, contraseña }).Result;
+        if (login.IsSuccessStatusCode)
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", login.Content.ReadFromJsonAsync<Dictionary<string, string>>().Result["token"]);
+        return client;
     }
 
     protected string Run(params string[] commands)

@@ -56,7 +56,8 @@ sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
     public override void Post(SendOrPostCallback d, object state)
     {
         Interlocked.Increment(ref _busy);
-        _queue.Add(() => d(state));
+        if (_queue.IsAddingCompleted || !_queue.TryAdd(() => d(state)))
+            Interlocked.Decrement(ref _busy);
     }
 
     public override SynchronizationContext CreateCopy() => this;

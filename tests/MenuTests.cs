@@ -1,0 +1,31 @@
+namespace Tests;
+
+public class MenuTests : PhoneTest
+{
+    [Fact]
+    public void FormasDePagoShowsItsThreePaymentOptions()
+    {
+        SignIn();
+
+        Assert.Contains("== Formas de Pago ==\nGestión de Formas de Pago\nTarjeta de Crédito\nTarjeta de Debito\nEfectivo", Menu("Formas de Pago") + Run("show"));
+    }
+
+    [Fact]
+    public void AvisoDePrivacidadOpensThePrivacyAddress()
+    {
+        SignIn();
+
+        Assert.Contains("OPEN https://distribuidora.example/Inicio/index.php/avisodeprivacidad/", Menu("Aviso de privacidad"));
+    }
+
+    [Fact]
+    public void ContactShowsThePhoneAndScheduleOfTheCity()
+    {
+        SignIn();
+
+        var screen = Menu("Contacto") + Run("show");
+
+        Assert.Contains("Teléfono para pedidos de\nChihuahua\n555 010 0001", screen);
+        Assert.Contains("Lunes a Viernes:\n7:00 a 19:00", screen);
+    }
+}
