@@ -1,8 +1,9 @@
+extern alias OrderApi;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Net.Sockets;
-using Api;
+using OrderApi::Api;
 using MauiApp1.Models;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Hosting;

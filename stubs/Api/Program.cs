@@ -1,9 +1,12 @@
 // Working replacement of the distributor's order API (api5/api), for this machine only: it serves what the
-// app calls, keeps its state in memory while it runs, seeded from data.json beside it (setting API_DATA
-// names another file), and computes every answer from that state and the request. It listens on
-// http://127.0.0.1:5121 unless --urls or ASPNETCORE_URLS says otherwise.
+// app calls, with the app's own models, keeps its state in memory while it runs, seeded from data.json
+// beside it (setting API_DATA names another file), and computes every answer from that state and the
+// request. It listens on http://127.0.0.1:5121 unless --urls or ASPNETCORE_URLS says otherwise.
 using System.Collections.Concurrent;
 using System.Text.Json;
+using DalveRix.Models;
+using MauiApp1;
+using MauiApp1.Models;
 
 namespace Api;
 
@@ -48,7 +51,7 @@ public static class ApiServer
         {
             var client = app.MapGroup($"/api5/api/{route}");
 
-            client.MapPost("/Login", (User login) =>
+            client.MapPost("/Login", (LoginModel login) =>
             {
                 lock (data)
                     return data.Usuarios.Any(u => u.Correo == login.Correo && u.Contraseña == login.Contraseña)
@@ -56,7 +59,7 @@ public static class ApiServer
                         : Results.Unauthorized();
             });
 
-            client.MapPost("/Register", (User user) =>
+            client.MapPost("/Register", (RegisterModel user) =>
             {
                 lock (data)
                 {
@@ -85,10 +88,10 @@ public static class ApiServer
             client.MapGet("/byCorreo/{correo}", (string correo) =>
             {
                 lock (data)
-                    return data.Perfiles.FirstOrDefault(p => p.Correo == correo) is Perfil perfil ? Results.Ok(perfil) : Results.NotFound();
+                    return data.Perfiles.FirstOrDefault(p => p.Correo == correo) is C001 perfil ? Results.Ok(perfil) : Results.NotFound();
             });
 
-            client.MapPut("/byCorreo/{correo}", (string correo, Perfil perfil) =>
+            client.MapPut("/byCorreo/{correo}", (string correo, C001 perfil) =>
             {
                 lock (data)
                 {
@@ -110,7 +113,7 @@ public static class ApiServer
                 }
             });
 
-            client.MapPost("/Direcciones/{correo}", (string correo, Direccion direccion) =>
+            client.MapPost("/Direcciones/{correo}", (string correo, Direcciones direccion) =>
             {
                 lock (data)
                 {
@@ -121,7 +124,7 @@ public static class ApiServer
                 }
             });
 
-            client.MapPut("/Direcciones/Predeterminada", (Direccion predeterminada) =>
+            client.MapPut("/Direcciones/Predeterminada", (Direcciones predeterminada) =>
             {
                 lock (data)
                 {
@@ -133,7 +136,7 @@ public static class ApiServer
                 }
             });
 
-            client.MapPut("/Direcciones/{id:int}", (int id, Direccion direccion) =>
+            client.MapPut("/Direcciones/{id:int}", (int id, Direcciones direccion) =>
             {
                 lock (data)
                 {
@@ -194,10 +197,10 @@ public static class ApiServer
 public class Data
 {
     public List<City> Ciudades { get; set; } = [];
-    public List<LadaCiudad> Ladas { get; set; } = [];
-    public List<User> Usuarios { get; set; } = [];
-    public List<Perfil> Perfiles { get; set; } = [];
-    public List<Direccion> Direcciones { get; set; } = [];
+    public List<Ladas> Ladas { get; set; } = [];
+    public List<RegisterModel> Usuarios { get; set; } = [];
+    public List<C001> Perfiles { get; set; } = [];
+    public List<Direcciones> Direcciones { get; set; } = [];
     public List<Orden> Ordenes { get; set; } = [];
 }
 
@@ -218,60 +221,3 @@ public record Precios(decimal Cil30, decimal Cil45, decimal Estacionario);
 public record Horarios(string LunesViernes, string Sabado, string Domingo, bool Visible);
 
 public record ZonaHoraria(string Dispositivo, string Zona);
-
-public record LadaCiudad(int Id, string Ciudad, int Lada, bool Bloqueo);
-
-public class User
-{
-    public string Correo { get; set; }
-    public string Contraseña { get; set; }
-    public string Pais { get; set; }
-    public string Estado { get; set; }
-    public string Ciudad { get; set; }
-    public string TipoDescarga { get; set; }
-}
-
-public class Perfil
-{
-    public string Nombre { get; set; }
-    public string ApellidoPaterno { get; set; }
-    public string ApellidoMaterno { get; set; }
-    public string Celular { get; set; }
-    public string Ciudad { get; set; }
-    public string Correo { get; set; }
-}
-
-public class Direccion
-{
-    public int Id { get; set; }
-    public string Correo { get; set; }
-    public string NombreDireccion { get; set; }
-    public string Celular { get; set; }
-    public string Calle { get; set; }
-    public string Colonia { get; set; }
-    public string NumeroExterior { get; set; }
-    public string NumeroInterior { get; set; }
-    public string CodigoPostal { get; set; }
-    public string Ciudad { get; set; }
-    public bool Predeterminado { get; set; }
-}
-
-public class Orden
-{
-    public int Id { get; set; }
-    public string Correo { get; set; }
-    public DateTime FechaHora { get; set; }
-    public string Productos { get; set; }
-    public string MetodoPago { get; set; }
-    public string Calle { get; set; }
-    public string Colonia { get; set; }
-    public string NumeroExterior { get; set; }
-    public string NumeroInterior { get; set; }
-    public string Ciudad { get; set; }
-    public string Celular { get; set; }
-    public decimal Total { get; set; }
-    public DateTime FechaEntrega { get; set; }
-    public string Estatus { get; set; }
-    public string TipoDescarga { get; set; }
-    public string Observacion { get; set; }
-}
