@@ -5,8 +5,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export API_URL="${API_URL:-http://127.0.0.1:5121}"
-dotnet build stubs/Api -nologo -v q -clp:ErrorsOnly >&2
-dotnet build stubs/Phone -nologo -v q -clp:ErrorsOnly >&2
+dotnet build stubs/Api -nologo -v q -tl:off -clp:ErrorsOnly >&2
+dotnet build stubs/Phone -nologo -v q -tl:off -clp:ErrorsOnly >&2
 dotnet stubs/Api/bin/Debug/net10.0/Api.dll --urls "$API_URL" </dev/null &
 api=$!
 trap 'kill $api 2>/dev/null' EXIT

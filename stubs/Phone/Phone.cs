@@ -166,7 +166,7 @@ public sealed class Phone
     static string Describe(View view) => view switch
     {
         Label label => string.IsNullOrWhiteSpace(Text(label)) ? null : Text(label).TrimEnd(),
-        Entry entry => $"[{entry.Placeholder}: {entry.Text}]",
+        Entry entry => $"[{entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}]",
         Button button => $"({ButtonName(button)}){(button.IsEnabled ? "" : " disabled")}",
         Picker picker => $"<{picker.Title}: {(picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "")}>",
         CheckBox box => box.IsChecked ? "[x]" : "[ ]",
@@ -199,24 +199,25 @@ public sealed class Phone
         else
             nth = 1;
 
-        var taps = new List<(string Text, string Image, Action Tap)>();
+        var taps = new List<(string Text, string[] Otherwise, Action Tap)>();
         foreach (var view in Controls())
         {
             if (view is Button button)
-                taps.Add((button.Text, ButtonName(button), () => { if (button.IsEnabled) button.SendClicked(); else Print($"? {target} is disabled"); }));
+                taps.Add((button.Text, [(button.ImageSource as FileImageSource)?.File, SemanticProperties.GetDescription(button)],
+                    () => { if (button.IsEnabled) button.SendClicked(); else Print($"? {target} is disabled"); }));
             else if (view is Label label && Tappable(label) is View tappable)
-                taps.Add((Text(label)?.Trim(), null, () =>
+                taps.Add((Text(label)?.Trim(), [], () =>
                 {
                     foreach (var gesture in tappable.GestureRecognizers.OfType<TapGestureRecognizer>())
                         SendTapped.Invoke(gesture, [tappable, null]);
                 }));
         }
         foreach (var item in Pages().SelectMany(p => p.ToolbarItems))
-            taps.Add((item.Text, null, () => ((IMenuItemController)item).Activate()));
+            taps.Add((item.Text, [], () => ((IMenuItemController)item).Activate()));
 
         var matches = taps.Where(t => t.Text == target).ToList();
         if (matches.Count == 0)
-            matches = taps.Where(t => t.Image == target).ToList();
+            matches = taps.Where(t => t.Otherwise.Contains(target)).ToList();
         if (matches.Count < nth)
             Print($"? nothing to tap: {target}");
         else
