@@ -156,12 +156,8 @@ public sealed class Phone
         return row;
     });
 
-    static string Text(View view) => view switch
-    {
-        Label label => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text,
-        Button button => button.Text,
-        _ => null
-    };
+    static string Text(Label label) =>
+        label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
 
     static string Describe(View view) => view switch
     {
