@@ -26,6 +26,7 @@ public abstract class PhoneTest : IDisposable
     {
         Environment.SetEnvironmentVariable("API_URL", Url);
         Environment.SetEnvironmentVariable("PHONE_LOCATION", null);
+        Environment.SetEnvironmentVariable("API_STATE", null);
         Cart.ClearCart();
         StartApi();
     }

@@ -21,6 +21,18 @@ public class StartTests : PhoneTest
     }
 
     [Fact]
+    public void SecondStartContinuesTheSessionOfTheFirst()
+    {
+        Environment.SetEnvironmentVariable("API_STATE", Path.Combine(DataDirectory, "api-state.json"));
+        StartApi();
+        SignIn();
+
+        StartApi();
+        Restart();
+        Assert.Contains("Cilindro 30 kg\nCilindro de gas LP de 30 kg.\nMXN 540.00", Run("tap ¡Nuevo Pedido!", "show"));
+    }
+
+    [Fact]
     public void SignInWithAnEmptyFieldAlerts()
     {
         Assert.Contains("ALERT Error: Ingrese el correo y la contraseña", Run("type Email = cliente@example.com", "tap Iniciar Sesión"));

@@ -1,7 +1,8 @@
 // Working replacement of the distributor's order API (api5/api), for this machine only: it serves what the
 // app calls, with the app's own models, keeps its state in memory while it runs, seeded from data.json
 // beside it (setting API_DATA names another file), and computes every answer from that state and the
-// request. It listens on http://127.0.0.1:5121 unless --urls or ASPNETCORE_URLS says otherwise.
+// request. With the setting API_STATE its whole state (data and issued tokens) is kept in that file: read
+// at start when it exists, instead of the seed, and written back after each request that changes it. It listens on http://127.0.0.1:5121 unless --urls or ASPNETCORE_URLS says otherwise.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using DalveRix.Models;
@@ -24,9 +25,10 @@ public static class ApiServer
         builder.Logging.ClearProviders();
         var app = builder.Build();
 
-        string file = Environment.GetEnvironmentVariable("API_DATA") ?? Path.Combine(AppContext.BaseDirectory, "data.json");
+        string state = Environment.GetEnvironmentVariable("API_STATE");
+        string file = File.Exists(state) ? state : Environment.GetEnvironmentVariable("API_DATA") ?? Path.Combine(AppContext.BaseDirectory, "data.json");
         var data = JsonSerializer.Deserialize<Data>(File.ReadAllText(file), JsonSerializerOptions.Web);
-        var tokens = new ConcurrentDictionary<string, string>();
+        var tokens = data.Tokens;
         var open = ClientRoutes.SelectMany(c => new[] { $"/api5/api/{c}/Login", $"/api5/api/{c}/Register", $"/api5/api/{c}/Ciudades" }).ToHashSet();
 
         app.Use(async (context, next) =>
@@ -36,6 +38,9 @@ public static class ApiServer
                 await next();
             else
                 context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+            if (state != null && context.Request.Method != "GET" && context.Response.StatusCode < 300)
+                lock (data)
+                    File.WriteAllText(state, JsonSerializer.Serialize(data, JsonSerializerOptions.Web));
         });
 
         string NewToken(string correo)
@@ -202,6 +207,7 @@ public class Data
     public List<C001> Perfiles { get; set; } = [];
     public List<Direcciones> Direcciones { get; set; } = [];
     public List<Orden> Ordenes { get; set; } = [];
+    public ConcurrentDictionary<string, string> Tokens { get; set; } = [];
 }
 
 public class City
