@@ -2,7 +2,8 @@
 // app calls, with the app's own models, keeps its state in memory while it runs, seeded from data.json
 // beside it (setting API_DATA names another file), and computes every answer from that state and the
 // request. With the setting API_STATE its whole state (data and issued tokens) is kept in that file: read
-// at start when it exists, instead of the seed, and written back after each request that changes it. It listens on http://127.0.0.1:5121 unless --urls or ASPNETCORE_URLS says otherwise.
+// at start when it exists, instead of the seed, and written back after each request that changes it.
+// It listens on http://127.0.0.1:5121 unless --urls or ASPNETCORE_URLS says otherwise.
 using System.Collections.Concurrent;
 using System.Text.Json;
 using DalveRix.Models;
