@@ -19,8 +19,9 @@ public class AccountTests : PhoneTest
     {
         Run("tap ¿Aún no tienes cuenta? Regístrate aquí.", "pick Ciudad = Juarez", "type Email = nuevo@example.com", "type Password = 123");
         Assert.Contains("ALERT Alto: La contraseña debe tener al menos 6 caracteres", Run("tap Registrarse"));
+        Assert.Contains("ALERT Alto: Las contraseñas no coinciden", Run("type Password = secreto2", "type Confirm Password = secreto3", "tap Registrarse"));
 
-        var screen = Run("type Password = secreto2", "tap Registrarse", "show");
+        var screen = Run("type Confirm Password = secreto2", "tap Registrarse", "show");
 
         Assert.Contains("ALERT Éxito: Registro exitoso", screen);
         Assert.Contains("Perfil de nuevo@example.com", screen);
@@ -30,7 +31,7 @@ public class AccountTests : PhoneTest
     [Fact]
     public void RegisteringATakenEmailIsRefused()
     {
-        Run("tap ¿Aún no tienes cuenta? Regístrate aquí.", "pick Ciudad = Chihuahua", "type Email = cliente@example.com", "type Password = secreto9");
+        Run("tap ¿Aún no tienes cuenta? Regístrate aquí.", "pick Ciudad = Chihuahua", "type Email = cliente@example.com", "type Password = secreto9", "type Confirm Password = secreto9");
 
         Assert.Contains("ALERT Error: Correo ya registrado", Run("tap Registrarse"));
     }

@@ -80,6 +80,7 @@ public partial class MainPage : ContentPage
         };
         showPasswordButton.HorizontalOptions = LayoutOptions.End;
         showPasswordButton.VerticalOptions = LayoutOptions.Center;
+        Grid.SetColumn(showPasswordButton, 1);
         showPasswordButton.SetValue(SemanticProperties.DescriptionProperty, "Mostrar/Ocultar Contraseña");
         showPasswordButton.Clicked += ShowPasswordButton_Clicked;
 

@@ -262,6 +262,28 @@ namespace MauiApp1
                                 }
                             }
                         },
+                        new Label { Text = "Confirmar Contraseña", FontSize = 16, TextColor = Colors.Black },
+                        new Frame
+                        {
+                            Padding = Device.RuntimePlatform == Device.iOS
+                                ? new Thickness(1) // Para iOS: borde estándar
+                                : new Thickness(10), // Para Android: borde ajustado para mayor precisión
+                            CornerRadius = 10,
+                            BackgroundColor = Colors.White,
+                            Content = new Grid
+                            {
+                                ColumnDefinitions =
+                                {
+                                    new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
+                                    new ColumnDefinition { Width = GridLength.Auto }
+                                },
+                                Children =
+                                {
+                                    confirmPasswordEntry,
+                                    showConfirmPasswordButton
+                                }
+                            }
+                        },
                         registerButton,
                         privacyLink
                     }
@@ -385,6 +407,12 @@ namespace MauiApp1
             if (password.Length < 6)
             {
                 await DisplayAlert("Alto", "La contraseña debe tener al menos 6 caracteres", "OK");
+                EnableRegisterButtonAfterDelay();
+                return;
+            }
+            if (password != confirmPassword)
+            {
+                await DisplayAlert("Alto", "Las contraseñas no coinciden", "OK");
                 EnableRegisterButtonAfterDelay();
                 return;
             }

@@ -482,6 +482,7 @@ namespace MauiApp1.Views
                 catch (Exception ex)
                 {
                     await DisplayAlert("Error", $"Ocurrió un problema: {ex.Message}", "OK");
+                    return;
                 }
 
                 // Verificar si el cliente tiene alguna dirección registrada
@@ -530,6 +531,7 @@ namespace MauiApp1.Views
                     else
                     {
                         await DisplayAlert("Error", "No se pudieron guardar los datos.", "OK");
+                        return;
                     }
 
                     // Crear o Reemplazar el cliente en la base de datos SQLite
