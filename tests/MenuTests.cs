@@ -1,3 +1,5 @@
+using System.Net.Http.Json;
+
 namespace Tests;
 
 public class MenuTests : PhoneTest
@@ -27,5 +29,10 @@ public class MenuTests : PhoneTest
 
         Assert.Contains("Teléfono para pedidos de\nChihuahua\n555 010 0001", screen);
         Assert.Contains("Lunes a Viernes:\n7:00 a 19:00", screen);
+
+        Api().PostAsJsonAsync("C0017XG3L9B2KQWJZ4VP/Register", new { Correo = "sinciudad@example.com", Contraseña = "secreto1" }).Wait();
+        Menu("Cerrar Sesión");
+        SignIn("sinciudad@example.com");
+        Assert.Contains("Teléfono para pedidos de\nCiudad no disponible\nNúmero no disponible", Menu("Contacto") + Run("show"));
     }
 }

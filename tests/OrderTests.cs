@@ -1,4 +1,6 @@
 using System.Net.Http.Json;
+using System.Reflection;
+using MauiApp1.Models;
 
 namespace Tests;
 
@@ -17,7 +19,15 @@ public class OrderTests : PhoneTest
         var cart = Run("tab Carrito", "show");
         Assert.Contains("Cilindro 30 kg\nMXN 540.00\n2", cart);
         Assert.Contains("Total: MXN 1,080.00", cart);
+
+        // A closed cart page no longer follows the cart.
+        int pages = CartPages();
+        Assert.Contains("Total: MXN 1,080.00", Run("tap Menu", "tap Inicio", "tap ¡Nuevo Pedido!", "tab Carrito", "show"));
+        Assert.Equal(pages, CartPages());
     }
+
+    static int CartPages() =>
+        (typeof(Cart).GetField("CartUpdated", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) as Delegate)?.GetInvocationList().Length ?? 0;
 
     [Fact]
     public void TheCityFlagsHideOrDisableTheProducts()
@@ -67,6 +77,18 @@ public class OrderTests : PhoneTest
         Assert.Contains("El carrito de compras está vacío", Run("show"));
         var orden = Api().GetFromJsonAsync<List<MauiApp1.Orden>>("O001X8Z7V3N6QWL5R2JK").Result.Last();
         Assert.Equal(("cliente@example.com", "Pendiente", 540m, "Avenida Independencia"), (orden.Correo, orden.Estatus, orden.Total, orden.Calle));
+    }
+
+    [Fact]
+    public void AnOrderInATimeZoneThePhoneDoesNotKnowEndsInAnAlert()
+    {
+        var data = Path.Combine(DataDirectory, "data.json");
+        File.WriteAllText(data, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")).Replace("America/Chihuahua", "America/Chihuahua_Centro"));
+        StartApi(data);
+        SignIn();
+        Run("tap ¡Nuevo Pedido!", "tap Agregar al carrito", "tab Carrito", "tap Confirmar Productos", "check 1");
+
+        Assert.Contains("ALERT Error: Error al procesar el pedido: ", Run("tap Confirmar Pedido"));
     }
 
     [Fact]

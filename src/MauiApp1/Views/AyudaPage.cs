@@ -95,7 +95,7 @@ public class AyudaPage : ContentPage
                 string responseBody = await response.Content.ReadAsStringAsync();
 
                 // Asumiendo que la API devuelve la ciudad como un string simple
-                ciudadGuardada = JsonSerializer.Deserialize<string>(responseBody);
+                ciudadGuardada = JsonSerializer.Deserialize<string>(responseBody) ?? "Ciudad no disponible";
 
                 await GetHorariosForUserAsync();
                 // Actualiza la UI después de obtener la ciudad
@@ -120,6 +120,11 @@ public class AyudaPage : ContentPage
             catch (Exception)
             {
                 ciudadGuardada = "Ciudad no disponible";  // Mensaje de error amigable
+                Content = new ScrollView
+                {
+                    Padding = new Thickness(20),
+                    Content = new StackLayout { Spacing = 20, Children = { CreateHelpInformationSection() } }
+                };
             }
         }
     }

@@ -30,9 +30,8 @@ namespace MauiApp1.Views
             BackgroundColor = Color.FromHex("#FFFFDEAD");
 
             ProductsInCart = new ObservableCollection<Producto>(Cart.GetProductsInCart());
-            // This subscribes to a static event and it is never removed here, so the cart keeps a
-            // reference to the page and keeps calling OnCartUpdated while the page lives.
-            Cart.CartUpdated += OnCartUpdated;
+            // The page follows the static cart's CartUpdated only while it is shown (OnAppearing to
+            // OnDisappearing), so a closed page is not kept alive by it and rebuilds nothing.
 
             _cartListView = new ListView
             {
@@ -318,6 +317,19 @@ namespace MauiApp1.Views
             {
                 product.PropertyChanged += Product_PropertyChanged;
             }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Cart.CartUpdated += OnCartUpdated;
+            OnCartUpdated(this, EventArgs.Empty);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            Cart.CartUpdated -= OnCartUpdated;
         }
 
         private void Product_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)

@@ -533,10 +533,10 @@ namespace MauiApp1.Views
 
                 _emptyCartLabel.IsVisible = false;
 
-                var orden = await CreateOrden();
-
                 try
                 {
+                    var orden = await CreateOrden();
+
                     string token = Preferences.Get("AuthToken", string.Empty);
 
                     using (HttpClient client = new HttpClient())
