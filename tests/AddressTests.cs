@@ -16,6 +16,9 @@ public class AddressTests : PhoneTest
         var screen = Menu("Direcciones") + Run("show");
         Assert.Contains("Casa\n[ ]", screen);
         Assert.Contains("Trabajo\n[x]", screen);
+
+        StopApi();
+        Assert.Contains("ALERT Error: No se pudo establecer la dirección predeterminada", Run("check 1"));
     }
 
     [Fact]

@@ -39,6 +39,9 @@ public abstract class PhoneTest : IDisposable
         _api.Start();
     }
 
+    // The API's replacement stops answering, as when the phone has no network.
+    protected void StopApi() => _api.StopAsync().Wait();
+
     // A new start of the app on the same phone.
     protected void Restart()
     {

@@ -417,6 +417,7 @@ Children = { counter }
                 }
                 catch (Exception)
                 {
+                    await DisplayAlert("Error", "No se pudo obtener la ciudad.", "OK");
                 }
             }
         }
@@ -437,7 +438,7 @@ Children = { counter }
                     if (placemark != null)
                     {
                         // Verificar si la ciudad está disponible
-                        string locality = placemark.Locality;
+                        string locality = placemark.Locality ?? string.Empty;
 
                         if (locality == "Cuauhtémoc" || locality.Contains("Parral") || locality.Contains("Juárez") || locality.Contains("Chihuahua"))
                         {
@@ -534,6 +535,7 @@ Children = { counter }
                 catch (Exception ex)
                 {
                     await DisplayAlert("Error", "Ocurrió un problema: " + ex.Message, "OK");
+                    return;
                 }
 
 
@@ -603,6 +605,10 @@ Children = { counter }
                         {
                             await Navigation.PopToRootAsync();
                         }
+                    }
+                    else
+                    {
+                        await DisplayAlert("Error", "No se pudieron guardar los datos.", "OK");
                     }
                 }
                 catch (Exception ex)

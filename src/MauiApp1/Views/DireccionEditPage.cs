@@ -296,7 +296,7 @@ namespace MauiApp1.Views
 
                     if (placemark != null)
                     {
-                        string city = placemark.Locality;
+                        string city = placemark.Locality ?? string.Empty;
                         if (city == "Cuauhtémoc" || city.Contains("Parral") || city.Contains("Juárez") || city.Contains("Chihuahua")
                           )
                         {
@@ -380,6 +380,7 @@ namespace MauiApp1.Views
                 catch (Exception ex)
                 {
                     await DisplayAlert("Error", $"Ocurrió un problema: {ex.Message}", "OK");
+                    return;
                 }
 
                 if (string.IsNullOrWhiteSpace(streetEntry.Text))

@@ -95,6 +95,7 @@ namespace MauiApp1.Views
             try
             {
                 var response = await _httpClient.GetAsync($"{ApiConfig.Url}/api5/api/API_KEY_PLACEHOLDER/Direcciones/{_userEmail}");
+                _addressListLayout.Children.Clear();
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -103,8 +104,6 @@ namespace MauiApp1.Views
 
                     if (addresses != null && addresses.Count > 0)
                     {
-                        _addressListLayout.Children.Clear();
-
                         foreach (var address in addresses)
                         {
                             var checkBox = new CheckBox
@@ -132,7 +131,14 @@ namespace MauiApp1.Views
                                     }
 
                                     // Update predetermined address in database
-                                    await SetPredeterminadaAsync(address.Id, address.Correo, address.Ciudad);
+                                    try
+                                    {
+                                        await SetPredeterminadaAsync(address.Id, address.Correo, address.Ciudad);
+                                    }
+                                    catch (Exception)
+                                    {
+                                        await DisplayAlert("Error", "No se pudo establecer la dirección predeterminada", "OK");
+                                    }
                                 }
                             };
 
@@ -220,6 +226,10 @@ namespace MauiApp1.Views
                     {
                         await DisplayAlert("No hay direcciones", "No se encontraron direcciones para este correo.", "OK");
                     }
+                }
+                else if (response.StatusCode != System.Net.HttpStatusCode.NotFound)
+                {
+                    await DisplayAlert("Error", "No se pudieron cargar las direcciones.", "OK");
                 }
             }
             catch (Exception ex)
