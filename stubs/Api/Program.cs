@@ -94,10 +94,10 @@ public static class ApiServer
             client.MapGet("/byCorreo/{correo}", (string correo) =>
             {
                 lock (data)
-                    return data.Perfiles.FirstOrDefault(p => p.Correo == correo) is C001 perfil ? Results.Ok(perfil) : Results.NotFound();
+                    return data.Perfiles.FirstOrDefault(p => p.Correo == correo) is Cliente perfil ? Results.Ok(perfil) : Results.NotFound();
             });
 
-            client.MapPut("/byCorreo/{correo}", (string correo, C001 perfil) =>
+            client.MapPut("/byCorreo/{correo}", (string correo, Cliente perfil) =>
             {
                 lock (data)
                 {
@@ -205,7 +205,7 @@ public class Data
     public List<City> Ciudades { get; set; } = [];
     public List<Ladas> Ladas { get; set; } = [];
     public List<RegisterModel> Usuarios { get; set; } = [];
-    public List<C001> Perfiles { get; set; } = [];
+    public List<Cliente> Perfiles { get; set; } = [];
     public List<Direcciones> Direcciones { get; set; } = [];
     public List<Orden> Ordenes { get; set; } = [];
     public ConcurrentDictionary<string, string> Tokens { get; set; } = [];

@@ -365,7 +365,7 @@ namespace MauiApp1.Views
                 {
                     // Obtener los datos del cliente
                     var clientData = await response.Content.ReadAsStringAsync();
-                    var clientProfile = JsonConvert.DeserializeObject<C001>(clientData);
+                    var clientProfile = JsonConvert.DeserializeObject<Cliente>(clientData);
                     if (clientProfile != null)
                     {
                         // Asignar los datos al UI
@@ -506,7 +506,7 @@ namespace MauiApp1.Views
                 }
 
                 // Crear el cliente a enviar
-                var client2 = new C001
+                var client2 = new Cliente
                 {
                     Nombre = firstNameEntry.Text,
                     ApellidoPaterno = lastNamePEntry.Text,

@@ -1,6 +1,6 @@
 namespace MauiApp1.Models
 {
-    public class C001
+    public class Cliente
     {
         public string Nombre { get; set; }
         public string ApellidoPaterno { get; set; }
