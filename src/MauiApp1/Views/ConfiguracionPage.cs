@@ -28,7 +28,7 @@ namespace MauiApp1.Views
 
         private readonly string _userCorreo;
 
-        string ciudadGuardada2;
+        string ciudadGuardada;
         public ConfiguracionPage(string correo)
         {
             _userCorreo = correo;
@@ -140,7 +140,7 @@ namespace MauiApp1.Views
 
             // Evento Click para eliminar cuenta
             var deleteAccountTapGesture = new TapGestureRecognizer();
-            deleteAccountTapGesture.Tapped += OnDelateButtonClicked; // Asocia el evento al método OnDelateButtonClicked
+            deleteAccountTapGesture.Tapped += OnDeleteAccountClicked; // Asocia el evento al método OnDeleteAccountClicked
             deleteAccountLabel.GestureRecognizers.Add(deleteAccountTapGesture);
 
             // Título
@@ -336,10 +336,10 @@ namespace MauiApp1.Views
                         // Leer el contenido de la respuesta
                         var responseString = await response.Content.ReadAsStringAsync();
                         // Deserializar la respuesta (tomando en cuenta que la respuesta es un string)
-                        ciudadGuardada2 = JsonConvert.DeserializeObject<string>(responseString);
-                        if (!string.IsNullOrEmpty(ciudadGuardada2))
+                        ciudadGuardada = JsonConvert.DeserializeObject<string>(responseString);
+                        if (!string.IsNullOrEmpty(ciudadGuardada))
                         {
-                            Preferences.Set("UserCity", ciudadGuardada2);
+                            Preferences.Set("UserCity", ciudadGuardada);
                         }
                     }
                 }
@@ -387,7 +387,7 @@ namespace MauiApp1.Views
             }
         }
 
-        private async void OnDelateButtonClicked(object sender, EventArgs e)
+        private async void OnDeleteAccountClicked(object sender, EventArgs e)
         {
             // Enlace a la página de baja
             string unsubscribeUrl = "https://tienda.example/Inicio/index.php/unsubscribe/";
@@ -435,12 +435,12 @@ namespace MauiApp1.Views
                     return;
                 }
 
-                var fromAliexpress = ApiConfig.Url + "/api5/api/C0017XG3L9B2KQWJZ4VP/Ladas"; // URL de la API
+                var ladasUrl = ApiConfig.Url + "/api5/api/C0017XG3L9B2KQWJZ4VP/Ladas"; // URL de la API
 
                 try
                 {
                     // Usar HttpClient para obtener los datos de la API
-                    using (var client = new HttpClient { BaseAddress = new Uri(fromAliexpress) })
+                    using (var client = new HttpClient { BaseAddress = new Uri(ladasUrl) })
                     {
                         // Recuperar el token JWT desde Preferences
                         string accessToken = Preferences.Get("AuthToken", string.Empty);
@@ -461,10 +461,10 @@ namespace MauiApp1.Views
                             var result = await response.Content.ReadAsStringAsync();
 
                             // Deserializar la respuesta en una lista de objetos Ladas
-                            var resultFromAliexpress = JsonConvert.DeserializeObject<List<Ladas>>(result);
+                            var ladas = JsonConvert.DeserializeObject<List<Ladas>>(result);
 
                             // Comprobar si el número de teléfono comienza con alguno de los valores de las ladas
-                            var isValidPhoneNumber = resultFromAliexpress.Any(l => phoneNumberEntry.Text.StartsWith(l.Lada.ToString()));
+                            var isValidPhoneNumber = ladas.Any(l => phoneNumberEntry.Text.StartsWith(l.Lada.ToString()));
 
                             if (!isValidPhoneNumber)
                             {
@@ -506,7 +506,7 @@ namespace MauiApp1.Views
                 }
 
                 // Crear el cliente a enviar
-                var client2 = new Cliente
+                var cliente = new Cliente
                 {
                     Nombre = firstNameEntry.Text,
                     ApellidoPaterno = lastNamePEntry.Text,
@@ -517,7 +517,7 @@ namespace MauiApp1.Views
                 };
 
                 // Serializar el cliente y enviarlo como JSON
-                var jsonClient = JsonConvert.SerializeObject(client2);
+                var jsonClient = JsonConvert.SerializeObject(cliente);
                 var content = new StringContent(jsonClient, Encoding.UTF8, "application/json");
 
                 try
