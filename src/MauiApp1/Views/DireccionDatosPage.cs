@@ -21,7 +21,7 @@ namespace MauiApp1.Views
     public class DireccionDatosPage : ContentPage
     {
         // Entradas para los datos del cliente
-        private Entry firstNameEntry;
+        private Entry addressNameEntry;
         private Entry lastNamePEntry;
         private Entry lastNameMEntry;
         private Entry phoneNumberEntry;
@@ -34,7 +34,7 @@ namespace MauiApp1.Views
         private Entry emailEntry;
 
         // Contadores de caracteres
-        private Label firstNameCountLabel;
+        private Label addressNameCountLabel;
         private Label lastNamePCountLabel;
         private Label lastNameMCountLabel;
         private Label phoneNumberCountLabel;
@@ -88,8 +88,8 @@ namespace MauiApp1.Views
         private void InitializeComponent()
         {
             // Configuración de Entradas
-            firstNameEntry = CreateEntry("Nombre De Direccion");
-            firstNameCountLabel = CreateCountLabel();
+            addressNameEntry = CreateEntry("Nombre De Direccion");
+            addressNameCountLabel = CreateCountLabel();
 
             phoneNumberEntry = CreateEntry("Número de Teléfono", keyboard: Keyboard.Numeric);
 
@@ -107,7 +107,7 @@ namespace MauiApp1.Views
             postalCodeCountLabel = CreateCountLabel();
 
             // Asegúrate de estar enlazando correctamente los eventos aquí
-            firstNameEntry.TextChanged += (s, e) => UpdateCharacterCount(firstNameEntry, firstNameCountLabel, 20);
+            addressNameEntry.TextChanged += (s, e) => UpdateCharacterCount(addressNameEntry, addressNameCountLabel, 20);
             phoneNumberEntry.TextChanged += (s, e) => UpdateCharacterCount(phoneNumberEntry, phoneNumberCountLabel, 10);
             streetEntry.TextChanged += (s, e) => UpdateCharacterCount(streetEntry, streetCountLabel, 50);
             neighborhoodEntry.TextChanged += (s, e) => UpdateCharacterCount(neighborhoodEntry, neighborhoodCountLabel, 30);
@@ -127,7 +127,7 @@ namespace MauiApp1.Views
                 BackgroundColor = Color.FromHex("#ffffff"),
             };
 
-            firstNameEntry.HandlerChanged += (s, e) =>
+            addressNameEntry.HandlerChanged += (s, e) =>
             {
             };
             cityEntry.HandlerChanged += (s, e) =>
@@ -222,7 +222,7 @@ namespace MauiApp1.Views
                     Children =
         {
              titleLabel,
-            CreateLabeledFrame("Alias de la Dirección", CreateEntryWithCounter(firstNameEntry, firstNameCountLabel)),
+            CreateLabeledFrame("Alias de la Dirección", CreateEntryWithCounter(addressNameEntry, addressNameCountLabel)),
             CreateLabeledFrame("Número de Teléfono", CreateEntryWithCounter(phoneNumberEntry, phoneNumberCountLabel)),
             CreateLabeledFrame("Calle", new StackLayout { Children = { streetGrid } }),
             CreateLabeledFrame("Colonia", CreateEntryWithCounter(neighborhoodEntry, neighborhoodCountLabel)),
@@ -237,7 +237,7 @@ namespace MauiApp1.Views
 
                 Content = formLayout;
 
-                firstNameEntry.Completed += (sender, e) => phoneNumberEntry.Focus();
+                addressNameEntry.Completed += (sender, e) => phoneNumberEntry.Focus();
                 phoneNumberEntry.Completed += (sender, e) => streetEntry.Focus();
                 streetEntry.Completed += (sender, e) => neighborhoodEntry.Focus();
                 neighborhoodEntry.Completed += (sender, e) => exteriorNumberEntry.Focus();
@@ -342,7 +342,7 @@ Children = { counter }
         // Método para resetear los campos
         private void ResetFields()
         {
-            firstNameEntry.Text = string.Empty;
+            addressNameEntry.Text = string.Empty;
             phoneNumberEntry.Text = string.Empty;
             streetEntry.Text = string.Empty;
             neighborhoodEntry.Text = string.Empty;
@@ -481,7 +481,7 @@ Children = { counter }
             try
             {
                 // Validación del nombre de la dirección
-                if (string.IsNullOrWhiteSpace(firstNameEntry.Text))
+                if (string.IsNullOrWhiteSpace(addressNameEntry.Text))
                 {
                     await DisplayAlert("Error", "Por favor, rellena el campo Nombre de la Dirección.", "OK");
                     return;
@@ -571,7 +571,7 @@ Children = { counter }
                 // Crear el objeto de dirección
                 var direccion = new Direcciones
                 {
-                    NombreDireccion = firstNameEntry.Text,
+                    NombreDireccion = addressNameEntry.Text,
                     Celular = phoneNumberEntry.Text,
                     Calle = streetEntry.Text,
                     Colonia = neighborhoodEntry.Text,
@@ -626,9 +626,9 @@ Children = { counter }
 
         #region prueba
         // Métodos para manejar los eventos de texto
-        private void firstNameEntry_TextChanged(object s, TextChangedEventArgs e)
+        private void addressNameEntry_TextChanged(object s, TextChangedEventArgs e)
         {
-            UpdateCharacterCount(firstNameEntry, firstNameCountLabel, 20);
+            UpdateCharacterCount(addressNameEntry, addressNameCountLabel, 20);
         }
 
         
@@ -666,7 +666,7 @@ Children = { counter }
         }
 
         // Métodos para manejar el evento Completed
-        private void firstNameEntry_Completed(object sender, EventArgs e)
+        private void addressNameEntry_Completed(object sender, EventArgs e)
         {
             phoneNumberEntry.Focus();
         }

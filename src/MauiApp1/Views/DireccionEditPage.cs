@@ -5,8 +5,8 @@ namespace MauiApp1.Views
 {
     public class DireccionEditPage : ContentPage
     {
-        private Entry firstNameEntry, phoneNumberEntry, streetEntry, neighborhoodEntry, exteriorNumberEntry, interiorNumberEntry,postalCodeEntry, cityEntry, emailEntry;
-        private Label firstNameCountLabel, phoneNumberCountLabel, streetCountLabel, neighborhoodCountLabel, exteriorNumberCountLabel, interiorNumberCountLabel, postalCodeCountLabel;
+        private Entry addressNameEntry, phoneNumberEntry, streetEntry, neighborhoodEntry, exteriorNumberEntry, interiorNumberEntry,postalCodeEntry, cityEntry, emailEntry;
+        private Label addressNameCountLabel, phoneNumberCountLabel, streetCountLabel, neighborhoodCountLabel, exteriorNumberCountLabel, interiorNumberCountLabel, postalCodeCountLabel;
         private readonly HttpClient _httpClient;
         private readonly string _userCorreo;
         private readonly Direccion _direccionExistente;
@@ -35,7 +35,7 @@ namespace MauiApp1.Views
 
         private void LoadExistingAddressData()
         {
-            firstNameEntry.Text = _direccionExistente.NombreDireccion;
+            addressNameEntry.Text = _direccionExistente.NombreDireccion;
             phoneNumberEntry.Text = _direccionExistente.Celular;
             streetEntry.Text = _direccionExistente.Calle;
             neighborhoodEntry.Text = _direccionExistente.Colonia;
@@ -49,8 +49,8 @@ namespace MauiApp1.Views
         private void InitializeComponent()
         {
             // Inicializar las entradas
-            firstNameEntry = CreateEntry("Nombre De Direccion");
-            firstNameCountLabel = CreateCountLabel();
+            addressNameEntry = CreateEntry("Nombre De Direccion");
+            addressNameCountLabel = CreateCountLabel();
 
             phoneNumberEntry = CreateEntry("Número de Teléfono", Keyboard.Numeric);
             phoneNumberCountLabel = CreateCountLabel();
@@ -72,7 +72,7 @@ namespace MauiApp1.Views
             postalCodeEntry = CreateEntry("Código Postal");
             postalCodeCountLabel = CreateCountLabel();
 
-            firstNameEntry.TextChanged += (s, e) => UpdateCharacterCount(firstNameEntry, firstNameCountLabel, 20);
+            addressNameEntry.TextChanged += (s, e) => UpdateCharacterCount(addressNameEntry, addressNameCountLabel, 20);
             phoneNumberEntry.TextChanged += (s, e) => UpdateCharacterCount(phoneNumberEntry, phoneNumberCountLabel, 10);
             streetEntry.TextChanged += (s, e) => UpdateCharacterCount(streetEntry, streetCountLabel, 50);
             neighborhoodEntry.TextChanged += (s, e) => UpdateCharacterCount(neighborhoodEntry, neighborhoodCountLabel, 30);
@@ -92,7 +92,7 @@ namespace MauiApp1.Views
                 BackgroundColor = Microsoft.Maui.Graphics.Color.FromHex("#ffffff")
             };
 
-            firstNameEntry.HandlerChanged += (s, e) => { };
+            addressNameEntry.HandlerChanged += (s, e) => { };
             cityEntry.HandlerChanged += (s, e) => { };
             phoneNumberEntry.HandlerChanged += (s, e) => { };
             streetEntry.HandlerChanged += (s, e) => { };
@@ -168,7 +168,7 @@ namespace MauiApp1.Views
                 Children =
                 {
                             titleLabel,
-                            CreateLabeledFrame("Alias de la Dirección", CreateEntryWithCounter(firstNameEntry, firstNameCountLabel)),
+                            CreateLabeledFrame("Alias de la Dirección", CreateEntryWithCounter(addressNameEntry, addressNameCountLabel)),
                             CreateLabeledFrame("Número de Teléfono", CreateEntryWithCounter(phoneNumberEntry, phoneNumberCountLabel)),
                             CreateLabeledFrame("Calle", new StackLayout { Children = { streetLayout } }),
                             CreateLabeledFrame("Colonia", CreateEntryWithCounter(neighborhoodEntry, neighborhoodCountLabel)),
@@ -185,7 +185,7 @@ namespace MauiApp1.Views
             this.Content = scrollView;
 
             // Configurar Return Types para navegación
-            firstNameEntry.Completed += (sender, e) => phoneNumberEntry.Focus();
+            addressNameEntry.Completed += (sender, e) => phoneNumberEntry.Focus();
             phoneNumberEntry.Completed += (sender, e) => streetEntry.Focus();
             streetEntry.Completed += (sender, e) => neighborhoodEntry.Focus();
             neighborhoodEntry.Completed += (sender, e) => exteriorNumberEntry.Focus();
@@ -333,7 +333,7 @@ namespace MauiApp1.Views
 
             try
             {
-                if (string.IsNullOrWhiteSpace(firstNameEntry.Text))
+                if (string.IsNullOrWhiteSpace(addressNameEntry.Text))
                 {
                     await DisplayAlert("Error", "Por favor, rellena el campo Nombre de la Dirección.", "OK");
                     return;
@@ -416,7 +416,7 @@ namespace MauiApp1.Views
                 var direccionActualizada = new MauiApp1.Models.Direcciones
                 {
                     Id = _direccionExistente.Id,
-                    NombreDireccion = firstNameEntry.Text,
+                    NombreDireccion = addressNameEntry.Text,
                     Celular = phoneNumberEntry.Text,
                     Calle = streetEntry.Text,
                     Colonia = neighborhoodEntry.Text,
