@@ -190,7 +190,7 @@ public class AyudaPage : ContentPage
             {"Riva Palacio, Sta. Clara", "555 010 0010"}
         };
 
-        string city = telephoneNumbers.ContainsKey(ciudadGuardada) ? telephoneNumbers[ciudadGuardada] : "Número no disponible";
+        string phoneNumber = telephoneNumbers.ContainsKey(ciudadGuardada) ? telephoneNumbers[ciudadGuardada] : "Número no disponible";
 
         var stackLayout = new StackLayout
         {
@@ -199,7 +199,7 @@ public class AyudaPage : ContentPage
             {
                 new Label { Text = "Teléfono para pedidos de", FontAttributes = FontAttributes.Bold, FontSize = 18, HorizontalOptions = LayoutOptions.Center, TextColor = Colors.Black},
                 new Label { Text = ciudadGuardada, FontAttributes = FontAttributes.Bold, FontSize = 18, HorizontalOptions = LayoutOptions.Center, TextColor = Colors.Black},
-                new Label { Text = city ,HorizontalOptions = LayoutOptions.Center, TextColor = Colors.Black},
+                new Label { Text = phoneNumber ,HorizontalOptions = LayoutOptions.Center, TextColor = Colors.Black},
 
                 new Label { Text = "Horario para pedidos de", FontSize = 18, HorizontalOptions = LayoutOptions.Center, TextColor = Colors.Black, FontAttributes = FontAttributes.Bold, IsVisible = horarios?.Visible ?? false },
                 new Label { Text = ciudadGuardada, FontSize = 18, HorizontalOptions = LayoutOptions.Center, TextColor = Colors.Black, FontAttributes = FontAttributes.Bold, IsVisible = horarios?.Visible ?? false },

@@ -34,7 +34,7 @@ namespace MauiApp1.Views
                 }
             };
 
-            var hoguera = new StackLayout
+            var savedCardsLayout = new StackLayout
             {
                 Padding = new Thickness(10),
                 Spacing = 10,
@@ -50,7 +50,7 @@ namespace MauiApp1.Views
             {
                 foreach (var card in cards)
                 {
-                    hoguera.Children.Add(new Label
+                    savedCardsLayout.Children.Add(new Label
                     {
                         Text = $"{card.Name} - {card.Number} - Exp: {card.ExpiryDate}",
                         FontSize = 18,
@@ -60,7 +60,7 @@ namespace MauiApp1.Views
             }
             else
             {
-                hoguera.Children.Add(new Label
+                savedCardsLayout.Children.Add(new Label
                 {
                     FontSize = 18,
                     TextColor = Colors.Gray
@@ -76,7 +76,7 @@ namespace MauiApp1.Views
                     {
                         mainLabel,
                         mainLayout,
-                        hoguera
+                        savedCardsLayout
                     }
                 }
             };
