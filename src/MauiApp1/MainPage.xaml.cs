@@ -92,7 +92,7 @@ public partial class MainPage : ContentPage
             TextColor = Colors.Black,
             Margin = new Thickness(25, 1),
             CornerRadius = 15,
-            Padding = Device.RuntimePlatform == "iOS" ? new Thickness(10) : new Thickness(10),
+            Padding = new Thickness(10),
             FontSize = 18,
             BorderColor = Colors.Black,
             FontAttributes = FontAttributes.Bold,

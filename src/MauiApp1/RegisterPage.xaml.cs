@@ -376,7 +376,6 @@ namespace MauiApp1
             var country = countryPicker.SelectedItem?.ToString(); // Tomar el valor seleccionado
             var state = statePicker.SelectedItem?.ToString(); // Tomar el valor seleccionado
             var city = cityPicker.SelectedItem?.ToString();
-            var DescargarDatos = "Web";
 
             if (cityPicker.SelectedItem == null || cityPicker.SelectedItem.ToString() == "Selecciona una ciudad")
             {
@@ -387,7 +386,7 @@ namespace MauiApp1
 
             if (string.IsNullOrWhiteSpace(email))
             {
-                await (DisplayAlert("Alto", "Ingresa tu correo", "OK"));
+                await DisplayAlert("Alto", "Ingresa tu correo", "OK");
                 EnableRegisterButtonAfterDelay(); // Rehabilitar el botón con un retraso
                 return;
             }
@@ -425,7 +424,7 @@ namespace MauiApp1
                 Pais = country,
                 Estado = state,
                 Ciudad = city,
-                TipoDescarga = DescargarDatos
+                TipoDescarga = "Web"
 
             };
 

@@ -8,14 +8,8 @@ using System.Text.Json;
 using MauiApp1.Models;
 using Newtonsoft.Json;
 using Microsoft.Maui.Devices.Sensors;
-
-
-using System;
 using System.Linq; 
-using System.Threading.Tasks; 
 using Microsoft.Maui;           
-using Microsoft.Maui.Controls;  
-using Microsoft.Maui.Devices.Sensors; 
 namespace MauiApp1.Views
 {
     public class DireccionDatosPage : ContentPage

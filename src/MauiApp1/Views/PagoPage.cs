@@ -616,7 +616,7 @@ namespace MauiApp1.Views
             {
             }
 
-            return DeviceInfo.Platform == DevicePlatform.iOS ? "America/Chihuahua" : "America/Chihuahua";
+            return "America/Chihuahua";
         }
 
         private async Task<Orden> CreateOrden()
@@ -626,8 +626,6 @@ namespace MauiApp1.Views
             string ciudad = selectedDireccion?.Ciudad ?? "Chihuahua";
 
             string zonaHoraria = await ObtenerZonaHorariaDesdeApi(ciudad);
-
-            var plataforma = "Web";
 
             return new Orden
             {
@@ -644,7 +642,7 @@ namespace MauiApp1.Views
                 Total = CartItems.Sum(item => (decimal)item.Price),
                 FechaEntrega = _datePicker.Date.Value,
                 Estatus = "Pendiente",
-                TipoDescarga = plataforma
+                TipoDescarga = "Web"
             };
         }
 
